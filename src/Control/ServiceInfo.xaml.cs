@@ -79,11 +79,20 @@ namespace WindowsServiceGUI.Control
             bool connected = this.CheckIntegrityOfConnection();
             if (connected)
             {
-                // Must run before UpdateThreads, which decides from currentState whether to fetch
-                // the job list.
-                this.CheckServiceStatus();
+                try
+                {
+                    // Must run before UpdateThreads, which decides from currentState whether to fetch
+                    // the job list.
+                    this.CheckServiceStatus();
 
-                this.UpdateThreads();
+                    this.UpdateThreads();
+                }
+                catch (Exception e) when (e is CommunicationException || e is TimeoutException)
+                {
+                    // The service stopped or timed out after the probe above; shown as unreachable.
+                    this.ErrorMessage.Text = "Error: Could not connect to service!";
+                    this.NotConnected();
+                }
             }
             else
             {
@@ -294,7 +303,15 @@ namespace WindowsServiceGUI.Control
             // Hidden at once so it cannot be pressed twice before the next tick. StartService is
             // one-way and returns without waiting for the service.
             this.ButtonActivateService.Visibility = System.Windows.Visibility.Hidden;
-            this.proxy.StartService();
+            try
+            {
+                this.proxy.StartService();
+            }
+            catch (Exception ex) when (ex is CommunicationException || ex is TimeoutException)
+            {
+                // The channel faulted or the service went away since the last tick.
+                this.ErrorMessage.Text = "Error: Could not connect to service!";
+            }
         }
 
         /// <summary>
@@ -305,7 +322,15 @@ namespace WindowsServiceGUI.Control
         private void ButtonDeactivate_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             // The button stays visible until the next status check hides it.
-            this.proxy.StopService();
+            try
+            {
+                this.proxy.StopService();
+            }
+            catch (Exception ex) when (ex is CommunicationException || ex is TimeoutException)
+            {
+                // The channel faulted or the service went away since the last tick.
+                this.ErrorMessage.Text = "Error: Could not connect to service!";
+            }
         }
 
         /// <summary>

@@ -196,20 +196,20 @@ namespace WindowsServiceGUI.Control
         /// Visualizes the status.
         /// </summary>
         /// <param name="showActivateButton">if set to <c>true</c>, shows Activate Button; otherwise, hides it.</param>
-        /// <param name="showDeactiaveButton">if set to <c>true</c> [show deactiave button].</param>
-        /// <param name="StatusImage">The StatusImage.</param>
+        /// <param name="showDeactivateButton">if set to <c>true</c>, shows Deactivate Button; otherwise, hides it.</param>
+        /// <param name="statusImageUri">The pack URI of the status image, or null to hide it.</param>
         /// <param name="infoText">The information text.</param>
-        private void VisualizeStatus(bool showActivateButton, bool showDeactiaveButton, string StatusImage, string infoText)
+        private void VisualizeStatus(bool showActivateButton, bool showDeactivateButton, string statusImageUri, string infoText)
         {
             // Hidden rather than Collapsed keeps the layout from shifting as buttons appear and
             // disappear.
             this.ButtonActivateService.Visibility = showActivateButton ? Visibility.Visible : Visibility.Hidden;
-            this.ButtonDeactivateService.Visibility = showDeactiaveButton ? Visibility.Visible : Visibility.Hidden;
+            this.ButtonDeactivateService.Visibility = showDeactivateButton ? Visibility.Visible : Visibility.Hidden;
 
-            if (StatusImage != null)
+            if (statusImageUri != null)
             {
                 this.StatusImage.Visibility = System.Windows.Visibility.Visible;
-                this.StatusImage.Source = new BitmapImage(new Uri(StatusImage));
+                this.StatusImage.Source = new BitmapImage(new Uri(statusImageUri));
             }
             else
             {

@@ -66,8 +66,7 @@ namespace WindowsServiceGUI.Control
         private void EstablishConnection()
         {
             NetTcpBinding tcpBinding = new NetTcpBinding();
-            string listenUri = this.connection;
-            this.tcpFactory = new ChannelFactory<IServiceWCF>(tcpBinding, new EndpointAddress(listenUri));
+            this.tcpFactory = new ChannelFactory<IServiceWCF>(tcpBinding, new EndpointAddress(this.connection));
             this.proxy = this.tcpFactory.CreateChannel();
         }
 

@@ -234,7 +234,7 @@ namespace WindowsServiceGUI.Control
         {
             // Jobs are listed only while Running or Shutting_Down; every other state empties the
             // grid.
-            if (this.currentState == State.Running | this.currentState == State.Shutting_Down)
+            if (this.currentState == State.Running || this.currentState == State.Shutting_Down)
             {
                 string activeThreadsList = this.proxy.GetActiveThreads();
 
